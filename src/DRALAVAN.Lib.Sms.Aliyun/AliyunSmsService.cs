@@ -7,6 +7,7 @@ using Microsoft.Extensions.Options;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using DRALAVAN.Lib.Sms.Abstraction;
 
@@ -89,7 +90,7 @@ namespace DRALAVAN.Lib.Sms.Aliyun
                         var response = client.GetCommonResponse(request);
                         //sdk中是直接输出到控制台，这里通过logger统一管理日志
                         _logger.LogWarning(Encoding.Default.GetString(response.HttpResponse.Content));
-                        return (true, response.Data);
+                        return (JsonDocument.Parse(response.Data).RootElement.GetProperty("Code").GetString() == "OK", response.Data);
                     }
                     catch (ServerException e)
                     {

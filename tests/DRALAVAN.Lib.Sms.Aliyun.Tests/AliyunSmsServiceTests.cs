@@ -69,6 +69,7 @@ namespace DRALAVAN.Lib.Sms.Aliyun.Tests
             Assert.True(success);
             Assert.Contains("\"Code\":\"OK\"", body);
             Assert.Contains(new SentSms("13800138001", "DRALAVAN", "SMS_1", "{\"code\":\"123456\",\"name\":\"Zhang\"}", "out-1"), Program.Sent);
+            Assert.False((await Send(new AliyunSmsDto("12345", "123456", "DRALAVAN", "SMS_1"))).success);
         }
 
         [Fact]
